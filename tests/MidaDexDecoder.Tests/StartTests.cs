@@ -1,0 +1,47 @@
+using System.Linq;
+using MidaDex.Decoder.Views;
+using Xamarin.Forms;
+using Xunit;
+using ZXing;
+
+namespace MidaDex.Decoder.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void FirstStartOpensScanTabWithDefaults_AndNextStartLoadsWhatItSaved()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Start();
+
+                Assert.Equal(new[] { "Scan", "From gallery", "History", "Settings", "About" }, phone.Tabs.Children.Select(tab => tab.Title));
+                Assert.IsType<ScanPage>(((NavigationPage)phone.Tabs.CurrentPage).RootPage);
+                Assert.Contains("Page: Scan", phone.Screen);
+                Assert.Contains("Permission Camera", phone.Screen);
+                Assert.Contains("Alert: Info: After accepting permissions on the camera", phone.Screen);
+                Assert.Empty(App.History);
+                Assert.True(App.ScanOptions["CODE39"] && App.ScanOptions["QRCODE"] && App.ScanOptions["SOUND"] && App.ScanOptions["OPTHISTORY"]);
+                Assert.False(App.ScanOptions["EAN8"] || App.ScanOptions["AZTEC"] || App.ScanOptions["LARGETEXT"] || App.ScanOptions["USESEMICOLON"]);
+
+                phone.Tabs.CurrentPage = phone.Tabs.Children[3];
+                Settings(phone, "LARGETEXT").On = true;
+                phone.Camera(phone.Picture(BarcodeFormat.QR_CODE, "saved scan"));
+                phone.RunUntil(() => phone.Modal is ResultPage);
+                phone.Camera(null);
+
+                phone.Start();
+
+                Assert.True(App.ScanOptions["LARGETEXT"]);
+                Assert.Equal("saved scan", Assert.Single(App.History).Text);
+                Assert.Single(phone.Screen.Split('\n'), line => line.StartsWith("Alert: Info"));
+            }
+        }
+
+        internal static SwitchCell Settings(Phone phone, string classId)
+        {
+            var table = (TableView)((StackLayout)((ScrollView)phone.Tab<SettingsPage>(3).Content).Content).Children[0];
+            return table.Root.SelectMany(section => section).OfType<SwitchCell>().Single(cell => cell.ClassId == classId);
+        }
+    }
+}
