@@ -53,7 +53,7 @@ namespace MidaDex.Decoder.Views
                 {
                     m1 = result.RawBytes[0] & 15;
                     m2 = (result.RawBytes[0] >> 4) & 15;
-                    if (m2 == 5 || m1 == 9)
+                    if (m2 == 5 || m2 == 9)
                     {
                         og = m2;
                         switch (og)
@@ -1282,13 +1282,13 @@ namespace MidaDex.Decoder.Views
         }
 
         /// <summary>
-        /// CR and LF markers get a real line break after them, and a CR+LF pair shares one break.
-        /// Everything is HTML-encoded before the breaks become &lt;br&gt;, so the markers still
-        /// show as text.
+        /// CR and LF markers get a real line break after them, and a CR+LF or LF+CR pair shares one
+        /// break. Everything is HTML-encoded before the breaks become &lt;br&gt;, so the markers
+        /// still show as text.
         /// </summary>
         string parseCRLF(string text)
         {
-            return HttpUtility.HtmlEncode(text.Replace("<CR>", "<CR>\r").Replace("<LF>", "<LF>\r").Replace("\r\r", "\r").Replace("<CR>\r<LF>\r", "<CR><LF>\r").Replace("<LF>\r<CF>\r", "<LF><CR>\r").Replace("\r\r", "\r")).Replace("\r", "<br>");
+            return HttpUtility.HtmlEncode(text.Replace("<CR>", "<CR>\r").Replace("<LF>", "<LF>\r").Replace("\r\r", "\r").Replace("<CR>\r<LF>\r", "<CR><LF>\r").Replace("<LF>\r<CR>\r", "<LF><CR>\r").Replace("\r\r", "\r")).Replace("\r", "<br>");
         }
 
         /// <summary>
@@ -1475,11 +1475,10 @@ namespace MidaDex.Decoder.Views
                 ov = i + 55;
             }
 
-            // Value 38 maps to code 61 here, while the summing loop assigns 38 to a space, so a
-            // space check character never matches.
+            // Value 38 is a space, as in the summing loop.
             if (i == 38)
             {
-                ov = 61;
+                ov = 32;
             }
 
             if (i == 36)
@@ -1516,9 +1515,8 @@ namespace MidaDex.Decoder.Views
         }
 
         /// <summary>
-        /// Weights alternate 3,1 starting from the rightmost character, which is the check digit
-        /// itself, so the check digit is weighted 3. Every character must be a digit or int.Parse
-        /// throws.
+        /// Weights alternate 3,1 starting from the character left of the check digit, which is not
+        /// weighted itself. Every character must be a digit or int.Parse throws.
         /// </summary>
         public bool CheckMod10digit(string ItfCode)
         {
@@ -1527,7 +1525,7 @@ namespace MidaDex.Decoder.Views
             int weight = 3;
             int ItfTotal = 0;
             int checknum;
-            int i = Len;
+            int i = Len - 1;
             while (i >= 1)
             {
                 ItfTotal = ItfTotal + (int.Parse(ItfCode.Substring(i - 1, 1)) * weight);
