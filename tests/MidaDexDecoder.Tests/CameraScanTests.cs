@@ -36,9 +36,7 @@ namespace MidaDex.Decoder.Tests
             }
         }
 
-        internal static Button Back(Page page) => Buttons(page).Single(button => button.Text == "Back");
-
-        internal static IEnumerable<Button> Buttons(Page page) => ((Grid)((Grid)((ContentPage)page).Content).Children[1]).Children.OfType<Button>();
+        internal static Button Back(Page page) => Phone.All<Button>(page).Single(button => button.Text == "Back");
 
         [Fact]
         public void FormatSwitchedOffIsNotScanned_AndSoundOffGivesNoBeep()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -41,6 +42,13 @@ namespace MidaDex.Decoder.Tests
         public string Preferences => File.ReadAllText(Path.Combine(Folder, "preferences.json"));
 
         public T Tab<T>(int index) where T : Page => (T)((NavigationPage)Tabs.Children[index]).RootPage;
+
+        /// <summary>The element and everything below it, of type T.</summary>
+        public static IEnumerable<T> All<T>(Element element)
+        {
+            var below = ((IElementController)element).LogicalChildren.SelectMany(All<T>);
+            return element is T found ? below.Prepend(found) : below;
+        }
 
         public App Start()
         {

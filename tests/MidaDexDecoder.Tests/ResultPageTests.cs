@@ -178,7 +178,7 @@ namespace MidaDex.Decoder.Tests
             phone.RunUntil(() => phone.Modal is ResultPage);
             phone.Camera(null);
             var page = phone.Modal;
-            var buttons = CameraScanTests.Buttons(page).ToDictionary(button => button.Text);
+            var buttons = Phone.All<Button>(page).ToDictionary(button => button.Text);
 
             phone.Tap(buttons["Share"]);
             Assert.Contains("Share (Share result): http://example.com/x", phone.Screen);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using MidaDex.Decoder.Views;
 using Xamarin.Forms;
@@ -38,10 +39,11 @@ namespace MidaDex.Decoder.Tests
             }
         }
 
+        internal static IEnumerable<SwitchCell> Switches(Phone phone) => Phone.All<TableView>(phone.Tab<SettingsPage>(3)).Single().Root.SelectMany(section => section).OfType<SwitchCell>();
+
         internal static SwitchCell Settings(Phone phone, string classId)
         {
-            var table = (TableView)((StackLayout)((ScrollView)phone.Tab<SettingsPage>(3).Content).Content).Children[0];
-            return table.Root.SelectMany(section => section).OfType<SwitchCell>().Single(cell => cell.ClassId == classId);
+            return Switches(phone).Single(cell => cell.ClassId == classId);
         }
     }
 }
