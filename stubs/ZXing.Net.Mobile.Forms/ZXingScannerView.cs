@@ -24,6 +24,7 @@ namespace ZXing.Net.Mobile.Forms
         };
 
         CameraResolution resolution;
+        bool torchOn;
 
         public ZXingScannerView()
         {
@@ -45,12 +46,10 @@ namespace ZXing.Net.Mobile.Forms
 
         public Result Result { get; set; }
 
-        public bool IsTorchOn { get; private set; }
-
         public void ToggleTorch()
         {
-            IsTorchOn = !IsTorchOn;
-            Console.WriteLine("Torch: " + (IsTorchOn ? "on" : "off"));
+            torchOn = !torchOn;
+            Console.WriteLine("Torch: " + (torchOn ? "on" : "off"));
         }
 
         void Frame()

@@ -22,8 +22,8 @@ namespace MidaDex.Decoder.Tests
                 Assert.Contains("Permission Camera", phone.Screen);
                 Assert.Contains("Alert: Info: After accepting permissions on the camera", phone.Screen);
                 Assert.Empty(App.History);
-                Assert.True(App.ScanOptions["CODE39"] && App.ScanOptions["QRCODE"] && App.ScanOptions["SOUND"] && App.ScanOptions["OPTHISTORY"]);
-                Assert.False(App.ScanOptions["EAN8"] || App.ScanOptions["AZTEC"] || App.ScanOptions["LARGETEXT"] || App.ScanOptions["USESEMICOLON"]);
+                var off = new[] { "EAN8", "UPCE", "AZTEC", "MAXICODE", "TRYINVERTED", "NOAUTOFOCUS", "USESEMICOLON", "LARGETEXT" };
+                Assert.All(App.ScanOptions, option => Assert.Equal(!off.Contains(option.Key), option.Value));
 
                 phone.Tabs.CurrentPage = phone.Tabs.Children[3];
                 Settings(phone, "LARGETEXT").On = true;
