@@ -10,7 +10,7 @@ namespace MidaDex.Decoder.Tests
 {
     public class GalleryTests
     {
-        static Button Pick(Phone phone)
+        internal static Button Pick(Phone phone)
         {
             phone.Tabs.CurrentPage = phone.Tabs.Children[1];
             return phone.Tab<GalleryPage>(1).FindByName<Button>("picker");

@@ -24,8 +24,7 @@ namespace MidaDex.Decoder.Tests
         internal static string Scan(Phone phone, string picture)
         {
             phone.Gallery(picture);
-            phone.Tabs.CurrentPage = phone.Tabs.Children[1];
-            phone.Tap(phone.Tab<GalleryPage>(1).FindByName<Button>("picker"));
+            phone.Tap(GalleryTests.Pick(phone));
             phone.RunUntil(() => phone.Modal is ResultPage);
             string html = ((HtmlWebViewSource)phone.Modal.FindByName<WebView>("webView").Source).Html;
             phone.Tap(CameraScanTests.Back(phone.Modal));
