@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using MidaDex.Decoder.Views;
+using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
 using ZXing;
@@ -109,6 +111,26 @@ namespace MidaDex.Decoder.Tests
 
                 Assert.Matches($"Format: \\d+ \\({symbol.Height}x{symbol.Width}\\)", Scan(BarcodeFormat.DATA_MATRIX, "MidaDex DM", 300, 300, options));
             }
+
+            // A square symbol of more than 49 bytes, turned so that it looks wider than high.
+            string text = "Ab1!Cd2?Ef3#Gh4$Ij5%Kl6&Mn7(Op8)Qr9*St0+Uv1,Wx2-Yz3.Ab4/Cd5:";
+            string picture = phone.Picture(BarcodeFormat.DATA_MATRIX, text);
+            using (var upright = SKBitmap.Decode(picture))
+            using (var turned = new SKBitmap(480, 480))
+            {
+                using (var canvas = new SKCanvas(turned))
+                {
+                    canvas.Clear(SKColors.White);
+                    canvas.RotateDegrees(50, 240, 240);
+                    canvas.DrawBitmap(upright, 90, 90);
+                }
+                using (var stream = File.Create(picture))
+                    turned.Encode(stream, SKEncodedImageFormat.Png, 100);
+            }
+            var square = new DataMatrixWriter().encode(text, BarcodeFormat.DATA_MATRIX, 0, 0);
+            phone.Camera(picture);
+            phone.RunUntil(() => phone.Modal is ResultPage);
+            Assert.Matches($"WebView: .*Format: \\d+ \\({square.Height}x{square.Width}\\)", phone.Screen);
         }
 
         [Fact]

@@ -642,8 +642,8 @@ namespace MidaDex.Decoder.Views
                     bSquare = Math.Abs(minY - maxY) < 0.9d * dx;
                 }
                 // Despite its name, a true bSquare starts the search at the rectangular entries
-                // (index 24).
-                if (bSquare)
+                // (index 24), unless NumBytes is more than the largest rectangle holds (49).
+                if (bSquare && NumBytes <= MT[MT.Length - 1])
                 {
                     i = 24;
                 }
