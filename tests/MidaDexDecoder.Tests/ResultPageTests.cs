@@ -195,16 +195,16 @@ namespace MidaDex.Decoder.Tests
         public void ShareCopyBackAndTappedLinks()
         {
             phone.Start();
-            phone.Camera(phone.Picture(BarcodeFormat.QR_CODE, "http://example.com/x"));
+            phone.Camera(phone.Picture(BarcodeFormat.QR_CODE, "http://example.com/x\tscanned"));
             phone.RunUntil(() => phone.Modal is ResultPage);
             phone.Camera(null);
             var page = phone.Modal;
             var buttons = Phone.All<Button>(page).ToDictionary(button => button.Text);
 
             phone.Tap(buttons["Share"]);
-            Assert.Contains("Share (Share result): http://example.com/x", phone.Screen);
+            Assert.Contains("Share (Share result): http://example.com/x\tscanned\n", phone.Screen);
             phone.Tap(buttons["Copy"]);
-            Assert.Contains("Clipboard: http://example.com/x", phone.Screen);
+            Assert.Contains("Clipboard: http://example.com/x\tscanned\n", phone.Screen);
             Assert.Contains("Toast: Copied to clipboard", phone.Screen);
 
             var web = (IWebViewController)page.FindByName<WebView>("webView");

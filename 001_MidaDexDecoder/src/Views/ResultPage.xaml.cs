@@ -18,6 +18,7 @@ namespace MidaDex.Decoder.Views
     public partial class ResultPage : ContentPage
     {
         readonly string barcodeText;
+        readonly string scannedText;
         string barcodeHRText;
 
         public ResultPage(Result result)
@@ -43,6 +44,8 @@ namespace MidaDex.Decoder.Views
                 IDictionary<ResultMetadataType, Object> md = result.ResultMetadata;
                 sType = result?.BarcodeFormat.ToString() ?? string.Empty;
                 barcodeText = result?.Text ?? string.Empty;
+                // Share and Copy give the text as scanned, not the marked-up display text.
+                scannedText = barcodeText;
                 int m1, m2, og, em, fnc = 0;
                 int encmode = 0;
                 string esmode = "";
@@ -410,13 +413,13 @@ namespace MidaDex.Decoder.Views
         {
             await Share.RequestAsync(new ShareTextRequest
             {
-                Text = barcodeText,
+                Text = scannedText,
                 Title = "Share result"
             });
         }
         async void OnCopyClicked(object sender, EventArgs args)
         {
-            await Clipboard.SetTextAsync(barcodeText);
+            await Clipboard.SetTextAsync(scannedText);
             await this.DisplayToastAsync("Copied to clipboard", 3000);
         }
         async void OnBackClicked(object sender, EventArgs args)
