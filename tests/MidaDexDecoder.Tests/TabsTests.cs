@@ -68,14 +68,14 @@ namespace MidaDex.Decoder.Tests
                 Toolbar(phone, "Export");
                 Assert.False(File.Exists(csv));
 
-                ResultPageTests.Scan(phone, phone.Picture(BarcodeFormat.QR_CODE, "one\r\ntwo"));
+                ResultPageTests.Scan(phone, phone.Picture(BarcodeFormat.QR_CODE, "one\r\n\"two\""));
                 phone.Tabs.CurrentPage = phone.Tabs.Children[3];
                 StartTests.Settings(phone, "USESEMICOLON").On = true;
                 phone.Tabs.CurrentPage = phone.Tabs.Children[2];
                 Toolbar(phone, "Export");
 
                 var item = App.History[0];
-                Assert.Equal($"BarcodeData;DateTime;Notes\r\n\"one<CR><LF>two\";{item.Time};\"{item.Info}\"\r\n", File.ReadAllText(csv));
+                Assert.Equal($"BarcodeData;DateTime;Notes\r\n\"one<CR><LF>\"\"two\"\"\";{item.Time};\"{item.Info}\"\r\n", File.ReadAllText(csv));
                 Assert.Contains($"Share (history.csv): file {csv}", phone.Screen);
             }
         }

@@ -77,8 +77,8 @@ namespace MidaDex.Decoder.Views
                 foreach (App.HistoryItem h in App.History)
                 {
                     // Line breaks are stripped from the barcode text so each scan stays on one CSV
-                    // row.
-                    CSV = CSV + "\"" + h.Text.Replace("\r\n", "") + "\"" + del + h.Time + del + "\"" + h.Info + "\"" + "\r\n";
+                    // row; quotes inside a quoted field are doubled.
+                    CSV = CSV + "\"" + h.Text.Replace("\r\n", "").Replace("\"", "\"\"") + "\"" + del + h.Time + del + "\"" + h.Info.Replace("\"", "\"\"") + "\"" + "\r\n";
                 }
                 Device.BeginInvokeOnMainThread(async () => {
                     String filename = "history.csv";
