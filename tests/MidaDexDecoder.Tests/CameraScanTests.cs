@@ -81,11 +81,17 @@ namespace MidaDex.Decoder.Tests
         }
 
         [Fact]
-        public void TwoMinutesWithoutScanSwitchToAbout()
+        public void TwoMinutesWithoutScanSwitchToAbout_CountedFromTheLastTimeScanAppeared()
         {
             using (var phone = new Phone())
             {
                 phone.Start();
+                App.Timer.Interval = 300;
+                phone.Tabs.CurrentPage = phone.Tabs.Children[3];
+                phone.Tabs.CurrentPage = phone.Tabs.Children[0];
+                phone.Run(600);
+                Assert.Same(phone.Tabs.Children[0], phone.Tabs.CurrentPage);
+
                 App.Timer.Interval = 50;
 
                 phone.RunUntil(() => phone.Tabs.CurrentPage == phone.Tabs.Children[4]);

@@ -54,6 +54,8 @@ namespace MidaDex.Decoder.Views
         protected override void OnAppearing()
         {
             App.goTimer = true;
+            // The timer of an earlier appearance is let go, so the two minutes count from now.
+            App.Timer?.Dispose();
             App.Timer = new System.Timers.Timer { Interval = InactivityTime * 1000 };
             App.Timer.Elapsed += ShowAbout;
             App.Timer.Start();
