@@ -92,12 +92,12 @@ namespace MidaDex.Decoder.Tests
             phone.Start();
             string qr = Scan(BarcodeFormat.QR_CODE, "0109501101530003\u001d10ABC123", options: new QrCodeEncodingOptions { GS1Format = true });
             Assert.Contains("&lt;FNC1&gt;0109501101530003<br>\n&lt;GS&gt;10ABC123", qr);
-            Assert.Contains("<hr>(01) 09501101530003 <br>(10) ABC123<hr>", qr);
+            Assert.Contains("<hr>(01) 0950110153000" + Highlight + "3</span> <br>(10) ABC123<hr>", qr);
 
-            string code128 = Scan(BarcodeFormat.CODE_128, "010950110153000310ABC123\u00f117250101", 500, 120, new EncodingOptions { GS1Format = true });
+            string code128 = Scan(BarcodeFormat.CODE_128, "010950110153000410ABC123\u00f117250101", 500, 120, new EncodingOptions { GS1Format = true });
             Assert.Contains(">GS1-128</a>", code128);
-            Assert.Contains("&lt;FNC1&gt;010950110153000310ABC123&lt;FNC1&gt;17250101", code128);
-            Assert.Contains("<hr>(01) 09501101530003<br>(10) ABC123 <br>(17) 250101", code128);
+            Assert.Contains("&lt;FNC1&gt;010950110153000410ABC123&lt;FNC1&gt;17250101", code128);
+            Assert.Contains("<hr>(01) 0950110153000<span style='background-color:#ffbaba;'>4</span><br>(10) ABC123 <br>(17) 250101", code128);
         }
 
         [Fact]

@@ -1198,10 +1198,9 @@ namespace MidaDex.Decoder.Views
                             {
                                 FormattedData = DataToFormat.Substring(i2 + TokenLength - 1, FormattedDataSize);
                                 string FormattedHtml = HttpUtility.HtmlEncode(FormattedData);
-                                // The check digit shown is only computed when CtlCode is above
-                                // zero, and among the listed AIs only 255 sets it, so AIs such as
-                                // 01 get no mark here.
-                                if (App.ScanOptions["CHECKDIGIT"] && CtlCode > 0)
+                                // The check digit is marked for the listed AIs whose data has no
+                                // variable-length part (v2), such as 00, 01 and 410.
+                                if (App.ScanOptions["CHECKDIGIT"] && v2 == 0)
                                 {
                                     switch (ai)
                                     {
