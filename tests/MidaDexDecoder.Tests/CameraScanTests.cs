@@ -115,7 +115,7 @@ namespace MidaDex.Decoder.Tests
                 var none = new List<CameraResolution> { Resolution(640, 480), Resolution(1920, 1080) };
                 Assert.Same(none[0], select(none));
                 var fits = new List<CameraResolution> { Resolution(1280, 600), Resolution(2560, 2340), Resolution(4680, 2160), Resolution(2340, 1080) };
-                Assert.Same(fits[2], select(fits));
+                Assert.Same(fits[3], select(fits));
             }
         }
     }

@@ -135,10 +135,10 @@ namespace MidaDex.Decoder.Views
                 {
 
                     // Among matching resolutions, the one whose height is closest to the screen's
-                    // long side wins; a tie keeps the earlier entry.
-                    if (Math.Abs(r.Height - screenHeight) < minDiff)
+                    // short side wins; a tie keeps the earlier entry.
+                    if (Math.Abs(r.Height - screenWidth) < minDiff)
                     {
-                        minDiff = Math.Abs(r.Height - screenHeight);
+                        minDiff = Math.Abs(r.Height - screenWidth);
                         selectedRes = r;
                     }
                 }
