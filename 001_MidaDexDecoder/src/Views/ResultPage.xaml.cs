@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -433,7 +434,8 @@ namespace MidaDex.Decoder.Views
             Regex exUrlRegex = new Regex(@"(((http|https|ftp)\://|www\.)[a-zA-Z0-9\-\.]+(\.[a-zA-Z]{2,3})?(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*)", RegexOptions.IgnoreCase);
             searchText = searchText.Replace(" & nbsp;", " ");
             MatchCollection collUrl = exUrlRegex.Matches(searchText);
-            foreach (Match orderUrlMatch in collUrl)
+            // Each Replace below links every occurrence, so a URL found twice is linked once.
+            foreach (Match orderUrlMatch in collUrl.Cast<Match>().GroupBy(m => m.Value).Select(g => g.First()))
             {
                 if (orderUrlMatch.Value.StartsWith("http://") || orderUrlMatch.Value.StartsWith("https://") || orderUrlMatch.Value.StartsWith("www"))
                 {
