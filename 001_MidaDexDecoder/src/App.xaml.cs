@@ -68,6 +68,7 @@ namespace MidaDex.Decoder
             ScanOptions["DATAMATRIX"] = Preferences.Get("DATAMATRIX", true);
             ScanOptions["QRCODE"] = Preferences.Get("QRCODE", true);
             ScanOptions["RSS"] = Preferences.Get("RSS", true);
+            ScanOptions["MSI"] = Preferences.Get("MSI", true);
             ScanOptions["AZTEC"] = Preferences.Get("AZTEC", false);
             ScanOptions["MAXICODE"] = Preferences.Get("MAXICODE", false);
             ScanOptions["SHOWSPECIAL"] = Preferences.Get("SHOWSPECIAL", true);
