@@ -54,6 +54,8 @@ namespace MidaDex.Decoder.Droid
                 }
                 byte[] pixels = pixel.ToArray();
                 source = new RGBLuminanceSource(pixels, image.Width, image.Height, ZXing.RGBLuminanceSource.BitmapFormat.ARGB32);
+                // The pixels are copied, so the bitmap's native memory is freed now.
+                image.Recycle();
             }
 
             return source;

@@ -50,6 +50,9 @@ namespace Android.Graphics
 
         /// <summary>The pixel as an ARGB int, as Android gives it.</summary>
         public int GetPixel(int x, int y) => (int)(uint)pixels.GetPixel(x, y);
+
+        /// <summary>Frees the pixels; the bitmap is not to be used after it.</summary>
+        public void Recycle() => pixels.Dispose();
     }
 
     public struct Color
