@@ -1416,48 +1416,48 @@ namespace MidaDex.Decoder.Views
         /// </summary>
         public bool Code39Mod43digit(string Code39)
         {
-            int yyy = Code39.Length;
-            char tempov = Code39[yyy - 1];
-            int temp;
+            int len = Code39.Length;
+            char checkChar = Code39[len - 1];
+            int charCode;
             int OverallValue = 0;
             int CharValue = 0;
 
-            for (int tttt = 1; tttt <= yyy - 1; tttt++)
+            for (int position = 1; position <= len - 1; position++)
             {
-                temp = Code39[(tttt - 1)];
-                if ((temp < 58) && (temp > 47))
+                charCode = Code39[(position - 1)];
+                if ((charCode < 58) && (charCode > 47))
                 {
-                    CharValue = temp - 48;
+                    CharValue = charCode - 48;
                 } // 0 to 9
-                if ((temp < 91) && (temp > 64))
+                if ((charCode < 91) && (charCode > 64))
                 {
-                    CharValue = temp - 55;
+                    CharValue = charCode - 55;
                 } // A to Z
-                if (temp == 32)
+                if (charCode == 32)
                 {
                     CharValue = 38;
                 } // Space
-                if (temp == 45)
+                if (charCode == 45)
                 {
                     CharValue = 36;
                 } // -
-                if (temp == 46)
+                if (charCode == 46)
                 {
                     CharValue = 37;
                 } //.
-                if (temp == 36)
+                if (charCode == 36)
                 {
                     CharValue = 39;
                 } // $
-                if (temp == 47)
+                if (charCode == 47)
                 {
                     CharValue = 40;
                 } // /
-                if (temp == 43)
+                if (charCode == 43)
                 {
                     CharValue = 41;
                 } // +
-                if (temp == 37)
+                if (charCode == 37)
                 {
                     CharValue = 42;
                 } // %
@@ -1467,55 +1467,55 @@ namespace MidaDex.Decoder.Views
             // For "ABC" followed by a check character, the sum is 10+11+12 = 33, so the expected
             // check character is 'X' (33 + 55).
             var i = OverallValue % 43;
-            int ov = 0;
+            int expectedCode = 0;
 
             if (i < 10)
             {
-                ov = i + 48;
+                expectedCode = i + 48;
             }
 
             if ((i < 36) && (i > 9))
             {
-                ov = i + 55;
+                expectedCode = i + 55;
             }
 
             // Value 38 is a space, as in the summing loop.
             if (i == 38)
             {
-                ov = 32;
+                expectedCode = 32;
             }
 
             if (i == 36)
             {
-                ov = 45;
+                expectedCode = 45;
             }
 
             if (i == 37)
             {
-                ov = 46;
+                expectedCode = 46;
             }
 
             if (i == 39)
             {
-                ov = 36;
+                expectedCode = 36;
             }
 
             if (i == 40)
             {
-                ov = 47;
+                expectedCode = 47;
             }
 
             if (i == 41)
             {
-                ov = 43;
+                expectedCode = 43;
             }
 
             if (i == 42)
             {
-                ov = 37;
+                expectedCode = 37;
             }
 
-            return tempov == (char)ov;
+            return checkChar == (char)expectedCode;
         }
 
         /// <summary>
