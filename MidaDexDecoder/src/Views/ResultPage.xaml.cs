@@ -32,7 +32,7 @@ namespace MidaDex.Decoder.Views
             string sChar = "";
             string sEccLevel = "";
             string sVersion = "";
-            string sCorrectedErrors = "";
+            string sBase64Lines = "";
             string sHistoryInfo = "";
             string sEncodingMode = "";
             string TLVdecode = "";
@@ -307,7 +307,7 @@ namespace MidaDex.Decoder.Views
                 }
                 if (bBase64)
                 {
-                    sCorrectedErrors = sBase64Decode.Replace("\r\n", "\r");
+                    sBase64Lines = sBase64Decode.Replace("\r\n", "\r");
                 }
                 string myhtml = "<html>";
                 myhtml += "<head>";
@@ -332,9 +332,9 @@ namespace MidaDex.Decoder.Views
                 {
                     myhtml += "<hr>" + barcodeHRText;
                 }
-                if (sCorrectedErrors != "")
+                if (sBase64Lines != "")
                 {
-                    myhtml += "<hr>Base64 decode:<br>" + parseCRLF(sCorrectedErrors);
+                    myhtml += "<hr>Base64 decode:<br>" + parseCRLF(sBase64Lines);
                 }
                 if (TLVvalid && TLVdecode != "")
                 {
@@ -669,7 +669,7 @@ namespace MidaDex.Decoder.Views
         /// <summary>
         /// The version is found by growing v until the data capacity at that version, in bits,
         /// covers the payload bits. The payload bits are the raw bytes times 8, plus the header
-        /// bits from ecwords and any FNC bits. v starts at -1, so table indexes are offset by 3,
+        /// bits from versioninfo and any FNC bits. v starts at -1, so table indexes are offset by 3,
         /// which leaves room for the leading rows of each table.
         /// </summary>
         string GetQRSize(int EncMode, string ErrLev, bool fnc, int NumBytes)
@@ -704,7 +704,7 @@ namespace MidaDex.Decoder.Views
                         ec = 3;
                         break;
                 }
-                int[] datacodewords = { 2, 5, 6, 8,
+                int[] eccodewords = { 2, 5, 6, 8,
                         7, 10, 15, 20,
                        26, 36, 40, 48,
                        60, 72, 80, 96,
@@ -749,7 +749,7 @@ namespace MidaDex.Decoder.Views
                      1710, 1800, 1890, 1980,
                      2100, 2220, 2310, 2430
                     };
-                int[] ecwords = { 11, 40, 4, 3, 2, 2, 1, 13, 84, 1, 4, 3, 3, 2, 15, 136, 6, 5, 4, 4, 3, 17, 196, 3, 6, 5, 5, 4, 21, 208, 4, 10, 9, 8, 8, 25, 359, 4, 10, 9, 8, 8, 29, 567, 4, 10, 9, 8, 8, 33, 807, 4, 10, 9, 8, 8, 37, 1079, 4, 10, 9, 8, 8, 41, 1383, 4, 10, 9, 8, 8, 45, 1568, 4, 10, 9, 8, 8, 49, 1936, 4, 10, 9, 8, 8, 53, 2336, 4, 10, 9, 8, 8, 57, 2768, 4, 12, 11, 16, 10, 61, 3232, 4, 12, 11, 16, 10, 65, 3728, 4, 12, 11, 16, 10, 69, 4256, 4, 12, 11, 16, 10, 73, 4651, 4, 12, 11, 16, 10, 77, 5243, 4, 12, 11, 16, 10, 81, 5867, 4, 12, 11, 16, 10, 85, 6523, 4, 12, 11, 16, 10, 89, 7211, 4, 12, 11, 16, 10, 93, 7931, 4, 12, 11, 16, 10, 97, 8683, 4, 12, 11, 16, 10, 101, 9252, 4, 12, 11, 16, 10, 105, 10068, 4, 12, 11, 16, 10, 109, 10916, 4, 12, 11, 16, 10, 113, 11796, 4, 12, 11, 16, 10, 117, 12708, 4, 12, 11, 16, 10, 121, 13652, 4, 12, 11, 16, 10, 125, 14628, 4, 14, 13, 16, 12, 129, 15371, 4, 14, 13, 16, 12, 133, 16411, 4, 14, 13, 16, 12, 137, 17483, 4, 14, 13, 16, 12, 141, 18587, 4, 14, 13, 16, 12, 145, 19723, 4, 14, 13, 16, 12, 149, 20891, 4, 14, 13, 16, 12, 153, 22091, 4, 14, 13, 16, 12, 157, 23008, 4, 14, 13, 16, 12, 161, 24272, 4, 14, 13, 16, 12, 165, 25568, 4, 14, 13, 16, 12, 169, 26896, 4, 14, 13, 16, 12, 173, 28256, 4, 14, 13, 16, 12, 177, 29648, 4, 14, 13, 16, 12 };
+                int[] versioninfo = { 11, 40, 4, 3, 2, 2, 1, 13, 84, 1, 4, 3, 3, 2, 15, 136, 6, 5, 4, 4, 3, 17, 196, 3, 6, 5, 5, 4, 21, 208, 4, 10, 9, 8, 8, 25, 359, 4, 10, 9, 8, 8, 29, 567, 4, 10, 9, 8, 8, 33, 807, 4, 10, 9, 8, 8, 37, 1079, 4, 10, 9, 8, 8, 41, 1383, 4, 10, 9, 8, 8, 45, 1568, 4, 10, 9, 8, 8, 49, 1936, 4, 10, 9, 8, 8, 53, 2336, 4, 10, 9, 8, 8, 57, 2768, 4, 12, 11, 16, 10, 61, 3232, 4, 12, 11, 16, 10, 65, 3728, 4, 12, 11, 16, 10, 69, 4256, 4, 12, 11, 16, 10, 73, 4651, 4, 12, 11, 16, 10, 77, 5243, 4, 12, 11, 16, 10, 81, 5867, 4, 12, 11, 16, 10, 85, 6523, 4, 12, 11, 16, 10, 89, 7211, 4, 12, 11, 16, 10, 93, 7931, 4, 12, 11, 16, 10, 97, 8683, 4, 12, 11, 16, 10, 101, 9252, 4, 12, 11, 16, 10, 105, 10068, 4, 12, 11, 16, 10, 109, 10916, 4, 12, 11, 16, 10, 113, 11796, 4, 12, 11, 16, 10, 117, 12708, 4, 12, 11, 16, 10, 121, 13652, 4, 12, 11, 16, 10, 125, 14628, 4, 14, 13, 16, 12, 129, 15371, 4, 14, 13, 16, 12, 133, 16411, 4, 14, 13, 16, 12, 137, 17483, 4, 14, 13, 16, 12, 141, 18587, 4, 14, 13, 16, 12, 145, 19723, 4, 14, 13, 16, 12, 149, 20891, 4, 14, 13, 16, 12, 153, 22091, 4, 14, 13, 16, 12, 157, 23008, 4, 14, 13, 16, 12, 161, 24272, 4, 14, 13, 16, 12, 165, 25568, 4, 14, 13, 16, 12, 169, 26896, 4, 14, 13, 16, 12, 173, 28256, 4, 14, 13, 16, 12, 177, 29648, 4, 14, 13, 16, 12 };
 
                 do
                 {
@@ -772,15 +772,15 @@ namespace MidaDex.Decoder.Views
                             bytes = 12;
                         }
                     }
-                    // The data codeword table holds 44 entries per error correction level, so
+                    // The EC codeword table holds 44 entries per error correction level, so
                     // level M (ec = 1) starts at index 44.
-                    EC = datacodewords[(ec * 44) + (v + 3)];
-                    // Each ecwords row has 7 entries: the side size, a capacity value (read as
+                    EC = eccodewords[(ec * 44) + (v + 3)];
+                    // Each versioninfo row has 7 entries: the side size, a capacity value (read as
                     // blocks) that is divided by 8, a prefix bit count, then four pad values
                     // selected by encoding mode.
-                    blocks = ecwords[((v + 3) * 7) + 1];
-                    prebits = ecwords[((v + 3) * 7) + 2];
-                    pad = ecwords[((v + 3) * 7) + 3 + em];
+                    blocks = versioninfo[((v + 3) * 7) + 1];
+                    prebits = versioninfo[((v + 3) * 7) + 2];
+                    pad = versioninfo[((v + 3) * 7) + 3 + em];
                 }
                 while (((((blocks / 8) - EC) * 8) < (NumBytes * 8) + prebits + pad + bytes));
 
@@ -819,7 +819,7 @@ namespace MidaDex.Decoder.Views
                     // The reported value is the side size in modules, taken from the first column
                     // of the chosen row. If the index falls outside the table, the previous blocks
                     // value is returned instead.
-                    blocks = ecwords[((v + 3) * 7)];
+                    blocks = versioninfo[((v + 3) * 7)];
                 }
                 catch
                 { }
@@ -865,11 +865,11 @@ namespace MidaDex.Decoder.Views
 
                 if (DataToFormat.Length > 0)
                 {
-                    int GCDstart = DataToFormat.Length;
+                    int DataLength = DataToFormat.Length;
                     i2 = 1;
                     i = 1;
                     HR = "";
-                    while (i2 <= GCDstart)
+                    while (i2 <= DataLength)
                     {
                         FormattedDataSize = 0;
                         v1 = -1;
@@ -1161,7 +1161,7 @@ namespace MidaDex.Decoder.Views
                             {
                                 for (v1 = 1; v1 <= CtlCode; v1++)
                                 {
-                                    if ((i2 + TokenLength + FormattedDataSize) > GCDstart)
+                                    if ((i2 + TokenLength + FormattedDataSize) > DataLength)
                                     {
                                         break;
                                     }
@@ -1177,7 +1177,7 @@ namespace MidaDex.Decoder.Views
                             {
                                 for (v1 = 1; v1 <= v2; v1++)
                                 {
-                                    if ((i2 + TokenLength + FormattedDataSize) > GCDstart)
+                                    if ((i2 + TokenLength + FormattedDataSize) > DataLength)
                                     {
                                         break;
                                     }
@@ -1192,9 +1192,9 @@ namespace MidaDex.Decoder.Views
 
                             // The data length is clamped so that a truncated field at the end of
                             // the string still prints what is there.
-                            if ((((i2 + TokenLength) + FormattedDataSize) - 1) > GCDstart)
+                            if ((((i2 + TokenLength) + FormattedDataSize) - 1) > DataLength)
                             {
-                                FormattedDataSize = GCDstart - (i2 + TokenLength) + 1;
+                                FormattedDataSize = DataLength - (i2 + TokenLength) + 1;
                             }
                             if (FormattedDataSize > 0)
                             {
