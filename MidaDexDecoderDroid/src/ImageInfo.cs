@@ -45,10 +45,10 @@ namespace MidaDex.Decoder.Droid
                         // Bytes go in A, R, G, B order, 4 per pixel, matching the ARGB32 format
                         // passed below; changing the order breaks the luminance values. A 100x50
                         // image gives 20,000 bytes.
-                        pixel.Add((byte)p.A);
-                        pixel.Add((byte)p.R);
-                        pixel.Add((byte)p.G);
-                        pixel.Add((byte)p.B);
+                        pixel.Add(p.A);
+                        pixel.Add(p.R);
+                        pixel.Add(p.G);
+                        pixel.Add(p.B);
 
                     }
                 }

@@ -47,7 +47,7 @@ namespace MidaDex.Decoder.Views
                 barcodeText = result?.Text ?? string.Empty;
                 // Share and Copy give the text as scanned, not the marked-up display text.
                 scannedText = barcodeText;
-                int m1, m2, og, em, fnc = 0;
+                int m1, m2, em, fnc = 0;
                 int encmode = 0;
                 string esmode = "";
                 // The first raw byte holds the mode indicator in its high nibble. Mode 5 (FNC1
@@ -59,8 +59,7 @@ namespace MidaDex.Decoder.Views
                     m2 = (result.RawBytes[0] >> 4) & 15;
                     if (m2 == 5 || m2 == 9)
                     {
-                        og = m2;
-                        switch (og)
+                        switch (m2)
                         {
                             case 5:
                                 fnc = 1;
@@ -675,7 +674,6 @@ namespace MidaDex.Decoder.Views
         string GetQRSize(int EncMode, string ErrLev, bool fnc, int NumBytes)
         {
             int v = -1;
-            int em = EncMode;
             int ec = 0;
             int sfnc = 0;
             int pad = 0;
@@ -780,14 +778,14 @@ namespace MidaDex.Decoder.Views
                     // selected by encoding mode.
                     blocks = versioninfo[((v + 3) * 7) + 1];
                     prebits = versioninfo[((v + 3) * 7) + 2];
-                    pad = versioninfo[((v + 3) * 7) + 3 + em];
+                    pad = versioninfo[((v + 3) * 7) + 3 + EncMode];
                 }
                 while (((((blocks / 8) - EC) * 8) < (NumBytes * 8) + prebits + pad + bytes));
 
                 // When the loop stops, v has gone one version past the fit, so it is stepped back.
                 // The one exception is the first step (v = 0) in encoding mode 0 with an exact
                 // fit, which is forced to version 1.
-                if ((v == 0 && em == 0) && ((((blocks / 8) - EC) * 8) == (NumBytes * 8) + prebits + pad + bytes))
+                if ((v == 0 && EncMode == 0) && ((((blocks / 8) - EC) * 8) == (NumBytes * 8) + prebits + pad + bytes))
                 {
                     v = 1;
                 }
@@ -798,11 +796,11 @@ namespace MidaDex.Decoder.Views
                 if (v <= 0)
                 {
                     v++;
-                    if (v == -3 && em != 0)
+                    if (v == -3 && EncMode != 0)
                     {
                         v++;
                     }
-                    if (v == -2 && em == 2)
+                    if (v == -2 && EncMode == 2)
                     {
                         v++;
                     }
@@ -1355,7 +1353,7 @@ namespace MidaDex.Decoder.Views
                 }
                 else
                 {
-                    int mlen = (int)(data[x + 1]);
+                    int mlen = data[x + 1];
                     // Tag and length are written as two hex digits each, so tag 1 with length 5
                     // gives "(01)(05) ".
                     tlvdecode += "(" + (0x0f & (mtlvid / 16)).ToString("X") + "" + (0x0f & mtlvid).ToString("X") + ")" + "(" + (0x0f & (mlen / 16)).ToString("X") + "" + (0x0f & mlen).ToString("X") + ") ";

@@ -119,9 +119,7 @@ namespace MidaDex.Decoder.Views
                 var screenHeight = DeviceDisplay.MainDisplayInfo.Orientation == DisplayOrientation.Portrait ? DeviceDisplay.MainDisplayInfo.Height : DeviceDisplay.MainDisplayInfo.Width;
                 var screenWidth = DeviceDisplay.MainDisplayInfo.Orientation == DisplayOrientation.Portrait ? DeviceDisplay.MainDisplayInfo.Width : DeviceDisplay.MainDisplayInfo.Height;
 
-                var screenAspectRatio = (double)screenHeight / screenWidth;
-
-                var targetRatio = screenAspectRatio;
+                var screenAspectRatio = screenHeight / screenWidth;
 
                 var minDiff = double.MaxValue;
 
@@ -131,7 +129,7 @@ namespace MidaDex.Decoder.Views
                 // long/short ratio compete. Example: a 1080x2340 portrait screen gives 2.17, so
                 // 1920x1080 (1.78) fails and 2340x1080 (2.17) passes. If none pass, the first
                 // listed resolution is kept.
-                foreach (var r in availableResolutions.Where(r => Math.Abs((double)r.Width / r.Height - targetRatio) < aspectTolerance))
+                foreach (var r in availableResolutions.Where(r => Math.Abs((double)r.Width / r.Height - screenAspectRatio) < aspectTolerance))
                 {
 
                     // Among matching resolutions, the one whose height is closest to the screen's
