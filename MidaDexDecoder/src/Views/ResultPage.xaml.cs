@@ -628,13 +628,13 @@ namespace MidaDex.Decoder.Views
             int i = 0;
             try
             {
-                bool bSquare;
-                // With only two result points the symbol is treated as square. Otherwise points 0
-                // and 2 give the width and height, and a height below 90% of the width is taken as
-                // rectangular.
+                bool bRectangular;
+                // With only two result points the symbol is taken as rectangular. Otherwise points
+                // 0 and 2 give the width and height, and a height below 90% of the width is taken
+                // as rectangular.
                 if (resultPoints.Length == 2)
                 {
-                    bSquare = true;
+                    bRectangular = true;
                 }
                 else
                 {
@@ -643,11 +643,11 @@ namespace MidaDex.Decoder.Views
                     float minY = resultPoints[2].Y;
                     float maxY = resultPoints[0].Y;
                     float dx = Math.Abs(minX - maxX);
-                    bSquare = Math.Abs(minY - maxY) < 0.9d * dx;
+                    bRectangular = Math.Abs(minY - maxY) < 0.9d * dx;
                 }
-                // Despite its name, a true bSquare starts the search at the rectangular entries
-                // (index 24), unless NumBytes is more than the largest rectangle holds (49).
-                if (bSquare && NumBytes <= MT[MT.Length - 1])
+                // A rectangular symbol starts the search at the rectangular entries (index 24),
+                // unless NumBytes is more than the largest rectangle holds (49).
+                if (bRectangular && NumBytes <= MT[MT.Length - 1])
                 {
                     i = 24;
                 }
